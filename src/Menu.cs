@@ -263,13 +263,13 @@ public class Menu : MonoBehaviour {
 			}
 		}
 		else{
+			Debug.Log("data.xml doesn't exist, create new file");
+			AllData.songBundle = new SongDataBundle();
 			// With no data.xml and no built-in song chosen, the first built-in song is picked and
 			// saved.
 			if(defaultSongSelected == 0){
 				defaultSongSelected = 1;
 				PlayerPrefs.SetInt("DefaultSongSelected", 1);
-				Debug.Log("data.xml doesn't exist, create new file");
-				AllData.songBundle = new SongDataBundle();
 			}
 		}
 		

@@ -253,11 +253,11 @@ public class MusicGameplay : MonoBehaviour
 	void Start ()
 	{	
 		EncryptedPlayerPrefs.keys = new string[5];
-		EncryptedPlayerPrefs.keys[0] = "KEY_PLACEHOLDER_0";
-		EncryptedPlayerPrefs.keys[1] = "KEY_PLACEHOLDER_1";
-		EncryptedPlayerPrefs.keys[2] = "KEY_PLACEHOLDER_2";
-		EncryptedPlayerPrefs.keys[3] = "KEY_PLACEHOLDER_3";
-		EncryptedPlayerPrefs.keys[4] = "KEY_PLACEHOLDER_4";		
+		EncryptedPlayerPrefs.keys[0] = "PLACEHOLDER_KEY_0";
+		EncryptedPlayerPrefs.keys[1] = "PLACEHOLDER_KEY_1";
+		EncryptedPlayerPrefs.keys[2] = "PLACEHOLDER_KEY_2";
+		EncryptedPlayerPrefs.keys[3] = "PLACEHOLDER_KEY_3";
+		EncryptedPlayerPrefs.keys[4] = "PLACEHOLDER_KEY_4";		
 		
 		playerAnimation.Stop();
 		

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 
 namespace UnityEngine
 {
@@ -14,6 +15,7 @@ namespace UnityEngine
 		public static Func<string, bool> SceneBuilder;
 		public static int frameCount;
 		public static float unscaledTime;
+		public static Touch[] nextTouches;
 		static bool building;
 		static List<GameObject> objects = new List<GameObject>();
 		internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -23,7 +25,7 @@ namespace UnityEngine
 
 		internal static void Register(GameObject go) { objects.Add(go); }
 
-		internal static IEnumerable<GameObject> Live() { return objects.Where(g => !g.destroyed && !g.isPrefab).ToList(); }
+		public static IEnumerable<GameObject> Live() { return objects.Where(g => !g.destroyed && !g.isPrefab).ToList(); }
 
 		/// <summary>Takes an object and its children out of the scene: a prefab is never updated or found.</summary>
 		public static void MakePrefab(GameObject go)
@@ -120,6 +122,8 @@ namespace UnityEngine
 			unscaledTime += FrameTime;
 			Time.deltaTime = FrameTime * Time.timeScale;
 			Time.time += Time.deltaTime;
+			Input.touches = nextTouches ?? new Touch[0];
+			nextTouches = null;
 			foreach (GameObject go in Live())
 				foreach (AudioSource source in go.GetComponents<AudioSource>()) source.Advance(FrameTime);
 
@@ -216,7 +220,13 @@ namespace UnityEngine
 					.Where(f => !f.IsInitOnly && !f.IsLiteral && f.Name != "SceneBuilder").ToArray();
 				if (fields.Length == 0) continue;
 				foreach (FieldInfo f in fields) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-				t.TypeInitializer?.Invoke(null, null);
+				if (t.TypeInitializer == null) continue;
+				// The runtime runs a type initializer once; a method that calls it runs it again.
+				var rerun = new DynamicMethod("Reset" + t.Name, null, Type.EmptyTypes, t.Module, true);
+				ILGenerator il = rerun.GetILGenerator();
+				il.Emit(OpCodes.Call, t.TypeInitializer);
+				il.Emit(OpCodes.Ret);
+				rerun.Invoke(null, null);
 			}
 		}
 	}

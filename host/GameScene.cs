@@ -1,0 +1,45 @@
+// The "GameScene" scene as the editor would hold it: the round's "Game" object, its camera, the
+// enemy prefabs and the stage, and the "Monitor".
+using UnityEngine;
+
+public static partial class Scenes
+{
+	static GameObject Enemy(string name)
+	{
+		GameObject enemy = Object(name, typeof(Animation));
+		Child(enemy.transform, "Fire", typeof(ParticleSystem));
+		return Prefab(enemy);
+	}
+
+	static void GameScene()
+	{
+		MusicGameplay game = Object<MusicGameplay>("Game", typeof(TouchControl), typeof(SongPlayer), typeof(AudioSource));
+		Object("Camera", typeof(Camera), typeof(Animation), typeof(CameraController));
+		game.streakColors = new Color[6];
+		game.streakColors2 = new Color[6];
+		game.streakColors3 = new Color[6];
+		game.streakTextures = new Texture2D[5];
+		game.rightAudios = new AudioClip[4];
+		game.leftAudios = new AudioClip[4];
+		game.missAudios = new AudioClip[4];
+		game.materialList = new Material[2];
+		game.materialList2 = new Material[2];
+		game.characterShader = Shader.Find("Character");
+		game.enemyPrefab = Enemy("Enemy");
+		game.bigEnemyPrefab = Enemy("BigEnemy");
+		Fill(game);
+		for (int i = 1; i <= 3; i++) Child(game.countdownTransform, "Count" + i, typeof(TweenScale));
+		for (int i = 0; i < 3; i++) Child(game, "Stage" + i, typeof(Renderer)).tag = "DisableInFocusMode";
+		game.pauseButton.AddComponent<UIButtonTween>();
+		game.pauseButton.AddComponent<TweenPosition>();
+		game.grayscale.enabled = false;
+		game.levelUpMarkerLabel.gameObject.active = false;
+		game.highScoreMarkerLabel.gameObject.active = false;
+		game.overallScoreMarkerLabel.gameObject.active = false;
+		game.gemIconObj.active = false;
+
+		Monitor monitor = Object<Monitor>("Monitor", typeof(Camera));
+		monitor.camera.targetTexture = new RenderTexture(256, 256, 16);
+		Fill(monitor);
+	}
+}
