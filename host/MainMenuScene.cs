@@ -93,13 +93,24 @@ public static partial class Scenes
 
 		GameCenter gc = Object<GameCenter>("GameCenter");
 		GameObject row = Object("FriendScore", typeof(FriendScore));
-		Fill(row.GetComponent<FriendScore>());
+		FriendScore rowScript = row.GetComponent<FriendScore>();
+		rowScript.colorTween = Child(row.transform, "colorTween", typeof(TweenColor)).GetComponent<TweenColor>();
+		Fill(rowScript);
 		gc.friendPrefab = Prefab(row);
 		gc.emptyPrefab = Prefab(new GameObject("EmptyScore"));
-		gc.friendTransform = Child(gc, "friendTransform", typeof(UIGrid)).transform;
+		// Signed out, the login panel shows; the leaderboard (its status label) and the scrolled grid
+		// of rows start hidden.
+		gc.loginObj = Child(gc, "loginObj");
+		gc.leaderboardObj = Child(gc, "leaderboardObj");
+		gc.scoreLoadingLabel = Child(gc.leaderboardObj.transform, "scoreLoadingLabel", typeof(UILabel)).GetComponent<UILabel>();
+		gc.scoresObj = Child(gc, "scoresObj");
+		gc.gridParent = Child(gc.scoresObj.transform, "gridParent").transform;
+		gc.friendTransform = Child(gc.gridParent, "friendTransform", typeof(UIGrid)).transform;
 		Child(gc.friendTransform, "Top").tag = "Respawn";
 		Fill(gc);
 		gc.newObj.active = false;
+		gc.leaderboardObj.SetActiveRecursively(false);
+		gc.scoresObj.SetActiveRecursively(false);
 
 		RefreshZone zone = Object<RefreshZone>("RefreshZone", typeof(Collider));
 		zone.go = Object("DragHandle", typeof(Collider));
@@ -112,7 +123,8 @@ public static partial class Scenes
 		Fill(menu);
 		foreach (GameObject icon in menu.powerupIcons) icon.active = false;
 		menu.tutorialPlayButton.active = false;
-		menu.powerupCostObj.active = false;
+		menu.powerupCostLabel.transform.parent = menu.powerupCostObj.transform;
+		menu.powerupCostObj.SetActiveRecursively(false);
 		menu.lockObj.active = false;
 		menu.unlimitedSongsText.active = false;
 	}

@@ -116,7 +116,9 @@ public static class MediaPlayerBinding
 	}
 }
 
-public static class MediaPlayerManager
+// The plug-in's native side answers through UnitySendMessage to this object, so each answer
+// (picker choice, export result) arrives on a later frame, never inside the call that asked.
+public class MediaPlayerManager : MonoBehaviour
 {
 	public static event Action<float> exportedFileFromLibraryEvent;
 	public static event Action<string> exportedFileFromLibraryEvent2;
@@ -124,10 +126,30 @@ public static class MediaPlayerManager
 	public static event Action<List<MediaPlayerTrack>> mediaPickerChoseSongsEvent;
 	public static event Action mediaPlayerCancelled;
 
-	// The plug-in's native side raises these; here MediaPlayerBinding does.
-	internal static void Exported(float bpm) { exportedFileFromLibraryEvent?.Invoke(bpm); }
-	internal static void Exported2(string message) { exportedFileFromLibraryEvent2?.Invoke(message); }
-	internal static void ExportFailed(string message) { exportedFileFromLibraryFailedEvent?.Invoke(message); }
-	internal static void ChoseSongs(List<MediaPlayerTrack> tracks) { mediaPickerChoseSongsEvent?.Invoke(tracks); }
-	internal static void Cancelled() { mediaPlayerCancelled?.Invoke(); }
+	static MediaPlayerManager instance;
+	static List<Action> messages = new List<Action>();
+
+	static void Send(Action message)
+	{
+		if (!instance)
+		{
+			GameObject go = new GameObject("MediaPlayerManager");
+			DontDestroyOnLoad(go);
+			instance = go.AddComponent<MediaPlayerManager>();
+		}
+		messages.Add(message);
+	}
+
+	void Update()
+	{
+		Action[] now = messages.ToArray();
+		messages.Clear();
+		foreach (Action message in now) message();
+	}
+
+	internal static void Exported(float bpm) { Send(() => exportedFileFromLibraryEvent?.Invoke(bpm)); }
+	internal static void Exported2(string message) { Send(() => exportedFileFromLibraryEvent2?.Invoke(message)); }
+	internal static void ExportFailed(string message) { Send(() => exportedFileFromLibraryFailedEvent?.Invoke(message)); }
+	internal static void ChoseSongs(List<MediaPlayerTrack> tracks) { Send(() => mediaPickerChoseSongsEvent?.Invoke(tracks)); }
+	internal static void Cancelled() { Send(() => mediaPlayerCancelled?.Invoke()); }
 }

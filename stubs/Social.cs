@@ -1,6 +1,7 @@
 // Stand-in for Unity's Social API over Game Center (a sign-in service and game server, not rebuilt):
 // the players are the file GameCenter.txt in persistentDataPath, one a line "id<TAB>name<TAB>score"
-// (score may be empty); the first line is the local player, the others the friends.
+// (score may be empty); the first line is the local player, the others the friends. The server
+// answers each request on the next frame, as a network call would.
 using System;
 using System.IO;
 using System.Linq;
@@ -50,16 +51,20 @@ namespace UnityEngine.SocialPlatforms
 
 		public void Authenticate(Action<bool> callback)
 		{
-			UserProfile[] players = Social.Read();
-			authenticated = players != null && players.Length > 0;
-			if (authenticated) { id = players[0].id; userName = players[0].userName; }
-			callback(authenticated);
+			Social.Later(() => {
+				UserProfile[] players = Social.Read();
+				authenticated = players != null && players.Length > 0;
+				if (authenticated) { id = players[0].id; userName = players[0].userName; }
+				callback(authenticated);
+			});
 		}
 
 		public void LoadFriends(Action<bool> callback)
 		{
-			if (authenticated) friends = Social.Read().Skip(1).ToArray();
-			callback(authenticated);
+			Social.Later(() => {
+				if (authenticated) friends = Social.Read().Skip(1).ToArray();
+				callback(authenticated);
+			});
 		}
 	}
 
@@ -82,14 +87,29 @@ namespace UnityEngine.SocialPlatforms
 		/// <summary>The players (local and friends) with a score, highest first.</summary>
 		public void LoadScores(Action<bool> callback)
 		{
-			if (Social.localUser.authenticated)
-			{
-				UserProfile[] players = Social.Read();
-				scores = players.Where(p => p.score != null).OrderByDescending(p => p.score)
-					.Select(p => new Score { user = p }).ToArray();
-				localUserScore = scores.FirstOrDefault(s => s.userID == players[0].id);
-			}
-			callback(Social.localUser.authenticated);
+			Social.Later(() => {
+				Load();
+				callback(Social.localUser.authenticated);
+			});
+		}
+
+		internal void Load()
+		{
+			if (!Social.localUser.authenticated) return;
+			UserProfile[] players = Social.Read();
+			scores = players.Where(p => p.score != null).OrderByDescending(p => p.score)
+				.Select(p => new Score { user = p }).ToArray();
+			localUserScore = scores.FirstOrDefault(s => s.userID == players[0].id);
+		}
+	}
+
+	/// <summary>The server's answers: each one runs on the frame after its request.</summary>
+	class SocialServer : MonoBehaviour
+	{
+		internal System.Collections.IEnumerator Answer(Action answer)
+		{
+			yield return null;
+			answer();
 		}
 	}
 }
@@ -101,6 +121,18 @@ namespace UnityEngine
 		static LocalUser user;
 
 		public static ILocalUser localUser { get { return user ?? (user = new LocalUser()); } }
+
+		static SocialServer server;
+
+		internal static void Later(Action answer)
+		{
+			if (!server)
+			{
+				server = new GameObject("SocialServer").AddComponent<SocialServer>();
+				Object.DontDestroyOnLoad(server.gameObject);
+			}
+			server.StartCoroutine(server.Answer(answer));
+		}
 
 		static string path { get { return Path.Combine(Application.persistentDataPath, "GameCenter.txt"); } }
 
@@ -120,25 +152,30 @@ namespace UnityEngine
 		/// <summary>Keeps the local player's best score in the file.</summary>
 		public static void ReportScore(long score, string board, Action<bool> callback)
 		{
-			if (localUser.authenticated)
-			{
-				UserProfile[] players = Read();
-				if (players[0].score == null || players[0].score < score)
+			Later(() => {
+				if (localUser.authenticated)
 				{
-					players[0].score = score;
-					File.WriteAllLines(path, players.Select(p => p.id + "\t" + p.userName + "\t" + p.score));
+					UserProfile[] players = Read();
+					if (players[0].score == null || players[0].score < score)
+					{
+						players[0].score = score;
+						File.WriteAllLines(path, players.Select(p => p.id + "\t" + p.userName + "\t" + p.score));
+					}
 				}
-			}
-			callback(localUser.authenticated);
+				callback(localUser.authenticated);
+			});
 		}
 
-		public static void ReportProgress(string id, double progress, Action<bool> callback) { callback(localUser.authenticated); }
+		public static void ReportProgress(string id, double progress, Action<bool> callback)
+		{
+			Later(() => callback(localUser.authenticated));
+		}
 
 		public static void ShowLeaderboardUI()
 		{
 			if (!localUser.authenticated) return;
-			ILeaderboard board = CreateLeaderboard();
-			board.LoadScores(ok => { });
+			var board = new Leaderboard();
+			board.Load();
 			Debug.Log("Leaderboard:");
 			int rank = 0;
 			foreach (Score s in board.scores) Debug.Log("#" + ++rank + " " + s.user.userName + " " + s.formattedValue);

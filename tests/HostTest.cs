@@ -58,7 +58,7 @@ public abstract class HostTest : IDisposable
 		for (int frame = 0; frame < 30 * 200 && !output.ToString().Contains("OnSongFinished"); frame++)
 		{
 			var notes = player.Song?.Notes;
-			float beat = player.GetCurrentBeat(false);
+			float beat = notes == null ? 0 : player.GetCurrentBeat(false);
 			if (hit && player.IsPlaying() && next < notes.Count && notes[next].Time - beat <= 1.35f)
 			{
 				Note note = notes[next];
