@@ -146,4 +146,35 @@ public class AddSongTests : HostTest
 		Assert.True(song.BestScore > 0);
 		Assert.True(song.Challenged);
 	}
+
+	// From the menu: plays the chosen song through (tutorial on the first launch), keeps the results, quits.
+	void Complete(params string[] choice)
+	{
+		Do(choice);
+		Do("send Menu PlayGame", "wait 1");
+		if (UnityEngine.GameObject.Find("Game") == null) Do("set tutorialScroll UIScrollBar scrollValue 0.8", "send Menu TutorialToGame");
+		Do("wait 14");
+		PlayRound();
+		Do("wait 10", "send Game TouchToContinue", "wait 6", "send Game QuitGame", "wait 1");
+	}
+
+	[Fact]
+	public void FourFirstCompletionsReachLevelFiveAndUnlockItsItemsForGood()
+	{
+		Wav("A - One", 61);
+		Start("wait 1");
+		Add(30);
+		Complete("set Checkbox1 UICheckbox isChecked true");
+		File.Delete(Path.Combine(music, "A - One.wav"));
+		Wav("B - Two", 61);
+		Add(30);
+		Complete("set Checkbox1 UICheckbox isChecked true");
+		Complete("set DefaultSong1 UICheckbox isChecked true");
+		Complete("set DefaultSong2 UICheckbox isChecked true");
+		string o = Start("wait 1", "show");
+		Assert.Contains("label Menu/levelLabel: Level 5\n", o);
+		Assert.Contains("label Menu/missionLabel: Mission 1 complete\n", o);
+		Assert.Contains("label Menu/Costumes/Costume1/Label (Status): \n", o);
+		Assert.Contains("label Menu/Characters/Character1/Label (Status): Locked\n", o);
+	}
 }

@@ -88,7 +88,7 @@ public class RoundTests : HostTest
 		string s = Do("wait 30", "show");
 		foreach (string shown in new[] { "scoreStatsLabel: 45\n", "gemStatsLabel: 1\n", "perfectStatsLabel: 3\n", "lifeLabel: 0\n" })
 			Assert.Contains(shown, s);
-		Assert.Empty(Scenes.ActiveObjects().Where(g => g.name.EndsWith("Enemy")));
+		Assert.DoesNotContain(Scenes.ActiveObjects(), g => g.name.EndsWith("Enemy"));
 		s = Do("send Game TouchToContinue", "wait 3", "send Game QuitGame", "wait 3", "show");
 		Assert.DoesNotContain("Level up", s);
 		Assert.Contains("levelLabel: Level 1\n", s);
