@@ -75,7 +75,6 @@ namespace UnityEngine
 	{
 		public static Touch[] touches = new Touch[0];
 		public static int touchCount { get { return touches.Length; } }
-		public static Touch GetTouch(int index) { return touches[index]; }
 	}
 
 	public static class Handheld

@@ -19,8 +19,7 @@ namespace UnityEngine
 		internal readonly List<Component> components = new List<Component>();
 
 		public GameObject() : this("New Game Object") { }
-		public GameObject(string name) : this(name, true) { }
-		internal GameObject(string name, bool wake)
+		public GameObject(string name)
 		{
 			this.name = name;
 			Attach(new Transform());
@@ -32,7 +31,6 @@ namespace UnityEngine
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
-		public Collider collider { get { return GetComponent<Collider>(); } }
 
 		public bool active
 		{

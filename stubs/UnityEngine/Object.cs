@@ -39,8 +39,7 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original)
 		{
-			GameObject go = original as GameObject;
-			if (go == null) return Clone(original, new Dictionary<object, object>());
+			GameObject go = (GameObject)original;
 			var map = new Dictionary<object, object>();
 			GameObject copy = CopyTree(go, null, map);
 			foreach (var pair in map)
@@ -49,17 +48,9 @@ namespace UnityEngine
 			return copy;
 		}
 
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			Object copy = Instantiate(original);
-			Transform t = (copy as GameObject)?.transform;
-			if (t != null) { t.position = position; t.rotation = rotation; }
-			return copy;
-		}
-
 		static GameObject CopyTree(GameObject go, Transform parent, Dictionary<object, object> map)
 		{
-			var copy = new GameObject(go.name, false);
+			var copy = new GameObject(go.name);
 			copy.tag = go.tag;
 			copy.activeSelf = go.activeSelf;
 			map[go] = copy;
@@ -77,14 +68,6 @@ namespace UnityEngine
 			}
 			foreach (Transform child in go.transform)
 				CopyTree(child.gameObject, copy.transform, map);
-			return copy;
-		}
-
-		static Object Clone(Object o, Dictionary<object, object> map)
-		{
-			Object copy = (Object)Activator.CreateInstance(o.GetType());
-			CopyFields(o, copy, map);
-			copy.name = o.name;
 			return copy;
 		}
 

@@ -62,7 +62,6 @@ namespace UnityEngine
 			set { eulerAngles = value.eulerAngles; }
 		}
 
-		public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
 		public int childCount { get { return children.Count; } }
 
 		public Transform Find(string name)
