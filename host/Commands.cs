@@ -1,4 +1,4 @@
-// The host's commands: wait, send, set, tap, load, add and show.
+// The host's commands: wait, send, set, tap, pick, load, add and show.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -19,6 +19,7 @@ public static class Commands
 			case "send": Send(Find(words[1]), words[2], words.Length > 3 ? string.Join(" ", words.Skip(3)) : null); break;
 			case "set": Set(Find(words[1]).GetComponent(words[2]), words[3], string.Join(" ", words.Skip(4))); break;
 			case "tap": Tap(words[1]); break;
+			case "pick": MediaPlayerBinding.Pick(words.Length > 1 ? string.Join(" ", words.Skip(1)) : null); break;
 			case "load": Application.LoadLevel(words[1]); Engine.Frame(); break;
 			case "add": Scenes.Add(words[1]); break;
 			case "show": Show(); break;
@@ -75,7 +76,7 @@ public static class Commands
 		return t.parent == null ? t.gameObject.name : PathOf(t.parent) + "/" + t.gameObject.name;
 	}
 
-	/// <summary>What the screen shows now: labels, sliders, checkboxes and tweens played forward.</summary>
+	/// <summary>What the screen shows now: labels, sliders, checkboxes, textures and tweens played forward.</summary>
 	static void Show()
 	{
 		foreach (GameObject go in Scenes.ActiveObjects())
@@ -84,6 +85,8 @@ public static class Commands
 			foreach (UILabel label in go.GetComponents<UILabel>()) Console.WriteLine("label " + path + ": " + label.text);
 			foreach (UISlider slider in go.GetComponents<UISlider>()) Console.WriteLine("slider " + path + ": " + slider.sliderValue.ToString("0.###"));
 			foreach (UICheckbox box in go.GetComponents<UICheckbox>()) Console.WriteLine("checkbox " + path + ": " + (box.isChecked ? "on" : "off"));
+			foreach (Texture t in go.GetComponents<UITexture>().Select(ui => ui.mainTexture))
+				Console.WriteLine("texture " + path + ": " + (t == null ? "none" : t.name != "" && t.name != null ? t.name : t.width + "x" + t.height));
 			foreach (UITweener tween in go.GetComponents<UITweener>())
 				if (tween.playedForward) Console.WriteLine("tween " + path + ": " + tween.GetType().Name);
 		}

@@ -2,17 +2,22 @@ using UnityEngine;
 
 /// <summary>
 /// Turns touches into string presses: string 0's enemies come from the right, so the right half
-/// of the screen is string 0 and the left half string 1.
+/// of the screen is string 0 and the left half string 1. Taps count only while the song plays.
 /// </summary>
 public class TouchControl : MonoBehaviour {
 	
 	private MusicGameplay gameplay;
+	private SongPlayer player;
 	
 	private void Start() {
 		gameplay = GetComponent<MusicGameplay>();
+		player = GetComponent<SongPlayer>();
 	}
 	
 	private void Update() {
+		if (!player.IsPlaying()) {
+			return;
+		}
 		bool right = WasButtonJustPressed(0);
 		bool left = WasButtonJustPressed(1);
 		if (right && left) {

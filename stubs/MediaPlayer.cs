@@ -1,6 +1,7 @@
 // Stand-in for the media-library plug-in (the phone's music library, its picker and its
 // export): the library is the MEDIA_LIBRARY folder (default "Music") of WAV files, "Artist -
-// Title.wav" or "Title.wav", and the picker chooses all of them.
+// Title.wav" or "Title.wav". The picker prints the library's tracks and waits for the user's
+// choice, which the host hands to Pick.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,11 +26,10 @@ public class MediaPlayerTrack
 
 public static class MediaPlayerBinding
 {
-	static bool noAutoPlay;
+	static List<MediaPlayerTrack> shown;
 
 	public static void doNotAutoPlayWhenPickerFinishes(bool value)
 	{
-		noAutoPlay = value;
 	}
 
 	public static void showMediaPicker()
@@ -55,10 +55,30 @@ public static class MediaPlayerBinding
 			catch (Exception) { }
 			tracks.Add(track);
 		}
-		if (tracks.Count > 0)
-			MediaPlayerManager.ChoseSongs(tracks);
-		else
+		if (tracks.Count == 0)
+		{
 			MediaPlayerManager.Cancelled();
+			return;
+		}
+		Console.WriteLine("Media picker:");
+		foreach (MediaPlayerTrack track in tracks) Console.WriteLine("  " + track);
+		shown = tracks;
+	}
+
+	/// <summary>The user's choice on the picker's screen: a track's file name without ".wav", or null to cancel.</summary>
+	public static void Pick(string id)
+	{
+		MediaPlayerTrack track = shown?.Find(t => t.id == id);
+		if (shown == null || (id != null && track == null))
+		{
+			Console.WriteLine(shown == null ? "The media picker is not open" : "The media picker has no track " + id);
+			return;
+		}
+		shown = null;
+		if (track == null)
+			MediaPlayerManager.Cancelled();
+		else
+			MediaPlayerManager.ChoseSongs(new List<MediaPlayerTrack> { track });
 	}
 
 	/// <summary>Writes the track resampled to sampleRate as 16-bit WAV to persistentDataPath/fileName.

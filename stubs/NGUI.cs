@@ -86,7 +86,6 @@ public class UIButtonTween : MonoBehaviour {
 
 public class UIGrid : MonoBehaviour {
 	public bool repositionNow;
-	public float cellWidth = 200f;
 	public float cellHeight = 200f;
 
 	// Lays the active children out in one column, one cell apart.

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using Xunit;
 
 public class AddSongTests : HostTest
@@ -19,20 +18,19 @@ public class AddSongTests : HostTest
 
 	SongDataBundle Saved()
 	{
-		using (var r = File.OpenRead(Path.Combine(data, "data.xml")))
-			return (SongDataBundle)new XmlSerializer(typeof(SongDataBundle)).Deserialize(r);
+		return SaveLoadXML.LoadFile("data.xml");
 	}
 
 	const string Pick = "send Menu ShowPicker", Warn = "label Menu/warningLabel: ";
 
-	string Picked() { return Do("send Menu AddSong", Pick, "wait 0.1", "show"); }
+	string Picked(string track) { return Do("send Menu AddSong", Pick, "pick " + track, "wait 0.1", "show"); }
 
-	// With 1000 more gems: exports the library's first track, taps at 2 s (too early), then one
+	// With 1000 more gems: picks and exports the track, taps at 2 s (too early), then one
 	// note a second from 5 s in, left first, then the tail, and lets the 65 s analysis end.
-	string Add(int notes, params string[] tail)
+	string Add(string track, int notes, params string[] tail)
 	{
 		Find<Menu>("Menu").AddGems(1000);
-		string o = Do("send Menu AddSong", Pick, "wait 0.1", "send Menu ExportSong", "wait 2", "send MusicMenu AddNoteToRight", "wait 3", "show");
+		string o = Do("send Menu AddSong", Pick, "pick " + track, "wait 0.1", "send Menu ExportSong", "wait 2", "send MusicMenu AddNoteToRight", "wait 3", "show");
 		for (int i = 0; i < notes; i++) o += Do("send MusicMenu AddNoteTo" + (i % 2 == 0 ? "Left" : "Right"), "wait 1");
 		return o + Do(tail) + Do("wait " + (62 - notes), "show");
 	}
@@ -42,9 +40,11 @@ public class AddSongTests : HostTest
 	{
 		Wav("Band - Tune", 65);
 		Start("wait 1");
-		Start("wait 1");
-		string o = Picked();
+		Start("wait 1", "add test");
+		string o = Picked("Band - Tune");
 		Assert.DoesNotContain("Exception", o);
+		Assert.Equal(o.IndexOf("was picked"), o.LastIndexOf("was picked"));
+		Assert.Contains("Media picker:\n  Band - Tune (65.0 s, id Band - Tune, playable)\n", o.Replace("\r", ""));
 		Assert.Contains("label MusicMenu/titleLabel: Tune\n", o);
 		Assert.Contains("label MusicMenu/artistLabel: By Band\n", o);
 		Assert.Contains("label MusicMenu/durationLabel: (1:05)\n", o);
@@ -57,16 +57,15 @@ public class AddSongTests : HostTest
 	{
 		Wav("Long", 481);
 		Start("wait 1");
-		Assert.Contains(Warn + "The song you have selected is too long.", Picked());
-		File.Delete(Path.Combine(music, "Long.wav"));
+		Assert.Contains(Warn + "The song you have selected is too long.", Picked("Long"));
 		Wav("Short", 59);
-		Assert.Contains(Warn + "The song you have selected is too short.", Do(Pick, "wait 0.1", "show"));
-		File.Delete(Path.Combine(music, "Short.wav"));
+		Assert.Contains(Warn + "The song you have selected is too short.", Do(Pick, "pick Short", "wait 0.1", "show"));
 		File.WriteAllText(Path.Combine(music, "Bad.wav"), "not a wav");
-		string o = Do(Pick, "wait 0.1", "show");
+		string o = Do(Pick, "pick Bad", "wait 0.1", "show");
 		Assert.Contains(Warn + "The song you have selected may have protected content and it's not playable.", o);
 		Assert.DoesNotContain("label MusicMenu/titleLabel: Bad", o);
-		File.Delete(Path.Combine(music, "Bad.wav"));
+		Assert.Contains("data.xml doesn't exist", Do(Pick, "pick", "wait 0.2"));
+		foreach (string file in Directory.GetFiles(music)) File.Delete(file);
 		Assert.Contains("data.xml doesn't exist", Do(Pick, "wait 0.2"));
 		Assert.Equal(1, UnityEngine.Time.timeScale);
 	}
@@ -75,7 +74,7 @@ public class AddSongTests : HostTest
 	public void ExportWithoutGemsOpensTheGemStoreAndExportsNothing()
 	{
 		Wav("Band - Tune", 65);
-		string o = Start("wait 1", "send Menu AddSong", Pick, "wait 0.1", "send Menu ExportSong", "wait 1", "show");
+		string o = Start("wait 1", "send Menu AddSong", Pick, "pick Band - Tune", "wait 0.1", "send Menu ExportSong", "wait 1", "show");
 		Assert.Contains("tween Menu/buyGemsAddSong", o);
 		Assert.DoesNotContain("exported", o);
 		Assert.False(File.Exists(Path.Combine(data, "audio")));
@@ -86,7 +85,7 @@ public class AddSongTests : HostTest
 	{
 		Wav("Band - Tune", 65);
 		Start("wait 1");
-		string o = Add(30, "send MusicMenu AddNoteToLeft", "send MusicMenu AddNoteToLeft", "send MusicMenu AddNoteToCombo",
+		string o = Add("Band - Tune", 30, "send MusicMenu AddNoteToLeft", "send MusicMenu AddNoteToLeft", "send MusicMenu AddNoteToCombo",
 			"wait 1", "send MusicMenu AddNoteToCombo", "wait 0.2", "send MusicMenu AddNoteToRight", "wait 3", "send MusicMenu AddNoteToLeft");
 		Assert.Contains("label MusicMenu/statusLabel: Analyzing (7.", o);
 		SongDataInfo song = Saved().Songs.Single();
@@ -105,7 +104,7 @@ public class AddSongTests : HostTest
 		Assert.Contains("label Menu/songTitleLabel: Tune", o);
 
 		Start("wait 1");
-		Assert.Contains("label Menu/warningTitleLabel: DUPLICATED SONG", Picked());
+		Assert.Contains("label Menu/warningTitleLabel: DUPLICATED SONG", Picked("Band - Tune"));
 	}
 
 	[Fact]
@@ -113,7 +112,7 @@ public class AddSongTests : HostTest
 	{
 		Wav("Band - Tune", 65);
 		Start("wait 1");
-		Assert.Contains(Warn + "According to the analysis, this song doesn't have enough music notes", Add(29));
+		Assert.Contains(Warn + "According to the analysis, this song doesn't have enough music notes", Add("Band - Tune", 29));
 		Assert.False(File.Exists(Path.Combine(data, "data.xml")));
 		Assert.Contains("label Menu/gemsLabel: 1,500\n", Start("wait 1", "show"));
 	}
@@ -125,10 +124,10 @@ public class AddSongTests : HostTest
 		Wav("Band - Tune", 65);
 		Start("wait 1");
 		Find<Menu>("Menu").GetMusicPro();
-		Assert.Contains("label Menu/gemsLabel: 1,500\n", Add(30));
+		Assert.Contains("label Menu/gemsLabel: 1,500\n", Add("Band - Tune", 30));
 		// Another track is exported, then its adding is cancelled: "audio" no longer holds the saved song.
 		Wav("Alt - Other", 61);
-		Do("send Menu AddSong", Pick, "wait 0.1", "send Menu ExportSong", "wait 1", "send Menu AddSongCancel", "wait 1");
+		Do("send Menu AddSong", Pick, "pick Alt - Other", "wait 0.1", "send Menu ExportSong", "wait 1", "send Menu AddSongCancel", "wait 1");
 		File.WriteAllText(tune, "not a wav");
 		string o = Do("set Checkbox1 UICheckbox isChecked true", "send Menu PlayGame", "wait 1", "set tutorialScroll UIScrollBar scrollValue 0.8",
 			"send Menu TutorialToGame", "wait 1", "show");
@@ -162,12 +161,14 @@ public class AddSongTests : HostTest
 	public void FourFirstCompletionsReachLevelFiveAndUnlockItsItemsForGood()
 	{
 		Wav("A - One", 61);
-		Start("wait 1");
-		Add(30);
-		Complete("set Checkbox1 UICheckbox isChecked true");
-		File.Delete(Path.Combine(music, "A - One.wav"));
 		Wav("B - Two", 61);
-		Add(30);
+		Start("wait 1");
+		Add("A - One", 30);
+		Complete("set Checkbox1 UICheckbox isChecked true");
+		Add("B - Two", 30);
+		string list = Do("show");
+		Assert.Contains("label Menu/songListRoot/Checkbox1/title: Two", list);
+		Assert.Contains("label Menu/songListRoot/Checkbox2/title: One", list);
 		Complete("set Checkbox1 UICheckbox isChecked true");
 		Complete("set DefaultSong1 UICheckbox isChecked true");
 		Complete("set DefaultSong2 UICheckbox isChecked true");

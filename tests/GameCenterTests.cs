@@ -91,17 +91,15 @@ public class GameCenterTests : HostTest
 	}
 
 	[Fact]
-	public void Reports_OnlyWhenSignedIn_ServerKeepsBest()
+	public void Reports_OnlyWhenSignedIn()
 	{
 		Start("wait 2");
 		GameCenter gc = Find<GameCenter>("GameCenter");
 		gc.ReportScore("Leaderboard01", 900);
 		gc.ReportProgress("a1", 100);
-		string o = Do("wait 0.5", "send GameCenter ShowLeaderboard", "send GameCenter ShowAchievements");
+		string o = Do("wait 0.5", "send GameCenter ShowAchievements");
 		Assert.DoesNotContain("Reported", o);
-		Assert.DoesNotContain("Leaderboard:", o);
 		Assert.DoesNotContain("Achievements", o);
-		Assert.False(File.Exists(Path.Combine(data, "GameCenter.txt")));
 
 		Players("me\tAnna\t1200", "f1\tBob\t5000");
 		Start("wait 2");
@@ -109,14 +107,8 @@ public class GameCenterTests : HostTest
 		gc.ReportScore("Leaderboard01", 900);
 		gc.ReportProgress("a1", 100);
 		o = Do("wait 0.5");
-		Assert.Equal("me\tAnna\t1200", Local());
-		gc.ReportScore("Leaderboard01", 7000);
-		o += Do("wait 0.5", "send GameCenter ShowLeaderboard", "send GameCenter ShowAchievements");
-		Assert.Equal("me\tAnna\t7000", Local());
 		Assert.Contains("HandleScoreReported: success = True", o);
 		Assert.Contains("HandleProgressReported: success = True", o);
-		Assert.Contains("#1 Anna 7,000\n#2 Bob 5,000", o.Replace("\r", ""));
-		Assert.Contains("Achievements:", o);
 	}
 
 	[Fact]

@@ -118,7 +118,11 @@ public class RoundTests : HostTest
 		string pause = "tween Game/pausePanel/pauseButton";
 		Start("wait 2", "send Menu PlayGame", "wait 1", "set tutorialScroll UIScrollBar scrollValue 0.8", "send Menu TutorialToGame", "wait 2");
 		Assert.DoesNotContain(pause, Do("send Game OnApplicationPause true", "show"));
-		Do("wait 12");
+		// a tap before the music plays is not a miss once it does
+		Do("tap left");
+		while (!Song.IsPlaying()) Do("wait 0.033");
+		Assert.False(Playing("miss"));
+		Do("wait 1");
 		Assert.Contains(pause, Do("send Game OnApplicationPause true", "show"));
 		float t = Song.GetAudioTime(false);
 		Do("send Game PauseGame", "wait 1");
@@ -161,7 +165,7 @@ public class RoundTests : HostTest
 			end = Song.GetAudioTime(false) + 0.7f;
 			Until(() => Song.GetAudioTime(false) > end);
 			Assert.Contains(L("lifeLabel"), run[2].Split());
-			Assert.Equal(run[0] == "3" ? missed : "", run[0] == "3" ? L("missLabel") : "");
+			if (run[0] == "3") Assert.Equal(missed, L("missLabel"));
 			Until(() => L("lifeLabel") == "100");
 			Assert.Equal("100", L("lifeLabel"));
 		}

@@ -26,8 +26,6 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
-		public float volume = 1f;
-		public bool loop;
 		public float time;
 		bool playing, reachedEnd;
 

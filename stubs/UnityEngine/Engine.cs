@@ -41,7 +41,8 @@ namespace UnityEngine
 			building = true;
 			try { build(); }
 			finally { building = false; }
-			foreach (MonoBehaviour b in behaviours.ToArray()) Wake(b);
+			foreach (MonoBehaviour b in behaviours.ToArray())
+				if (!b.awake) Wake(b);
 		}
 
 		internal static void Wake(Behaviour b)
