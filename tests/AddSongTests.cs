@@ -149,10 +149,7 @@ public class AddSongTests : HostTest
 	// From the menu: plays the chosen song through (tutorial on the first launch), keeps the results, quits.
 	void Complete(params string[] choice)
 	{
-		Do(choice);
-		Do("send Menu PlayGame", "wait 1");
-		if (UnityEngine.GameObject.Find("Game") == null) Do("set tutorialScroll UIScrollBar scrollValue 0.8", "send Menu TutorialToGame");
-		Do("wait 14");
+		EnterRound(choice);
 		PlayRound();
 		Do("wait 10", "send Game TouchToContinue", "wait 6", "send Game QuitGame", "wait 1");
 	}

@@ -49,6 +49,14 @@ public abstract class HostTest : IDisposable
 		return GameObject.Find(name).GetComponent<T>();
 	}
 
+	/// <summary>From the main menu, after the menu commands, into a round whose music has started (tutorial on the first launch).</summary>
+	protected string EnterRound(params string[] menu)
+	{
+		string output = Do(menu) + Do("send Menu PlayGame", "wait 1");
+		if (GameObject.Find("Game") == null) output += Do("set tutorialScroll UIScrollBar scrollValue 0.8", "send Menu TutorialToGame");
+		return output + Do("wait 14");
+	}
+
 	/// <summary>Plays the running round to its end, tapping each enemy in its perfect window when hit is true.</summary>
 	protected string PlayRound(bool hit = true)
 	{

@@ -17,13 +17,11 @@ public class RoundTests : HostTest
 
 	string Side(int n) { return Song.Song.Notes[n].StringIndex == 0 ? "right" : "left"; }
 
-	// From the main menu (after the menu commands) into a round whose music has started.
+	// Starts the game anew, then enters a round after the menu commands.
 	string Round(params string[] menu)
 	{
-		string output = Start("wait 2") + Do(menu) + Do("send Menu PlayGame", "wait 1");
-		if (GameObject.Find("Game") == null) output += Do("set tutorialScroll UIScrollBar scrollValue 0.8", "send Menu TutorialToGame");
 		next = 0;
-		return output + Do("wait 14");
+		return Start("wait 2") + EnterRound(menu);
 	}
 
 	// Taps note n's side once it is lead beats ahead.

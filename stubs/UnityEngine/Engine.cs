@@ -53,7 +53,7 @@ namespace UnityEngine
 				b.awake = true;
 				Call(b, "Awake");
 			}
-			if (b.enabled && b.gameObject.active) Call(b, "OnEnable");
+			if (b.enabled) Call(b, "OnEnable");
 		}
 
 		internal static void Woken(GameObject go)
@@ -65,10 +65,15 @@ namespace UnityEngine
 		internal static void Call(Behaviour b, string method)
 		{
 			MethodInfo m = b.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-			if (m == null) return;
+			if (m != null) Invoke(b, m, null);
+		}
+
+		/// <summary>Calls a script's method as the engine does: a coroutine it returns is started.</summary>
+		internal static void Invoke(Component c, MethodInfo m, object[] args)
+		{
 			Guard(() =>
 			{
-				if (m.Invoke(b, null) is IEnumerator routine && b is MonoBehaviour mb) mb.StartCoroutine(routine);
+				if (m.Invoke(c, args) is IEnumerator routine && c is MonoBehaviour mb) mb.StartCoroutine(routine);
 			});
 		}
 

@@ -126,11 +126,7 @@ namespace UnityEngine
 				if (m == null) continue;
 				received = true;
 				object[] args = m.GetParameters().Length == 0 ? new object[0] : new object[] { value };
-				Engine.Guard(() =>
-				{
-					object result = m.Invoke(c, args);
-					if (result is System.Collections.IEnumerator routine && c is MonoBehaviour mb) mb.StartCoroutine(routine);
-				});
+				Engine.Invoke(c, m, args);
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.Log("SendMessage " + methodName + " has no receiver!");

@@ -26,11 +26,10 @@ namespace UnityEngine
 			string wav = Path.Combine(folder, path + ".wav"), xml = Path.Combine(folder, path + ".xml");
 			if (File.Exists(wav)) return AudioClip.FromWav(path, File.ReadAllBytes(wav));
 			if (!File.Exists(xml)) return null;
-			var doc = new XmlDocument();
-			doc.Load(xml);
-			using (var reader = new StreamReader(xml))
+			using (XmlReader reader = XmlReader.Create(xml))
 			{
-				var asset = (Object)new XmlSerializer(Engine.FindType(doc.DocumentElement.Name)).Deserialize(reader);
+				reader.MoveToContent();
+				var asset = (Object)new XmlSerializer(Engine.FindType(reader.Name)).Deserialize(reader);
 				asset.name = path;
 				return asset;
 			}
