@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// Loads GameScene asynchronously, or directly once a library export finishes.
+/// Loads GameScene asynchronously, or directly when a library export finishes before that load starts.
 /// </summary>
 public class GameSceneLoading : MonoBehaviour {
 	AsyncOperation async;
@@ -42,7 +42,7 @@ public class GameSceneLoading : MonoBehaviour {
 	void fileWasExportedFromLibrary(string info)
 	{
 		Debug.Log(info);
-		// Synchronous load on export, independent of the async operation still running.
-		Application.LoadLevel("GameScene");
+		// Synchronous load on export, only while no async load has started; one that has loads GameScene itself.
+		if (async == null) Application.LoadLevel("GameScene");
 	}
 }

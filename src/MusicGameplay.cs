@@ -2070,11 +2070,11 @@ public class MusicGameplay : MonoBehaviour
 				
 				if(note.Length > 0f)
 				{
-					noteObjects = bigEnemyPool.Spawn(GetStartPosition(index), angle);
+					noteObjects = bigEnemyPool.Spawn(GetStartPosition(note.StringIndex), angle);
 				}
 				else
 				{
-					noteObjects = enemyPool.Spawn(GetStartPosition(index), angle);
+					noteObjects = enemyPool.Spawn(GetStartPosition(note.StringIndex), angle);
 				}
 				
 				// NoteObjects, AnimationOfNotes and ParticleOfNotes are indexed by note index but

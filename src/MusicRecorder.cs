@@ -55,6 +55,7 @@ public class MusicRecorder : MonoBehaviour {
 	/// Stops playing all sounds.
 	/// </summary>
 	public void StopPlaying() {
+		Player.Stop();
 		StopAllCoroutines();
    	}
 
@@ -119,7 +120,7 @@ public class MusicRecorder : MonoBehaviour {
 			if(lastNote != null && (lastNote.Length > 0) && Beat <= lastNote.Time + lastNote.Length + 1){
 				// Long notes already longer than 4 beats are not extended.
 				if(lastNote.Length <= 4){
-					lastNote.Length += Beat - lastNote.Time;
+					lastNote.Length = length + Beat - lastNote.Time;
 					Debug.Log("Expand note at " + lastNote.Time + " on string " + stringIndex + " with length " + lastNote.Length);					
 				}else{
 					Debug.Log("Note covered by last combo");

@@ -86,7 +86,7 @@ public class AddSongTests : HostTest
 		Wav("Band - Tune", 65);
 		Start("wait 1");
 		string o = Add("Band - Tune", 30, "send MusicMenu AddNoteToLeft", "send MusicMenu AddNoteToLeft", "send MusicMenu AddNoteToCombo",
-			"wait 1", "send MusicMenu AddNoteToCombo", "wait 0.2", "send MusicMenu AddNoteToRight", "wait 3", "send MusicMenu AddNoteToLeft");
+			"wait 1", "send MusicMenu AddNoteToCombo", "wait 0.5", "send MusicMenu AddNoteToCombo", "wait 0.2", "send MusicMenu AddNoteToRight", "wait 3", "send MusicMenu AddNoteToLeft");
 		Assert.Contains("label MusicMenu/statusLabel: Analyzing (7.", o);
 		SongDataInfo song = Saved().Songs.Single();
 		Assert.Equal("Band - Tune", song.ID);
@@ -96,7 +96,7 @@ public class AddSongTests : HostTest
 		Assert.Equal(11, notes[0].Time);
 		Assert.Equal(0, notes[0].StringIndex);
 		Assert.All(notes, n => Assert.Equal(0, n.Time * 4 % 1));
-		Assert.Equal(4, notes[30].Length);
+		Assert.Equal(5, notes[30].Length);
 		Assert.Equal(3, notes[31].Length);
 		Assert.Contains("label Menu/gemsLabel: 500\n", o);
 		Assert.Contains("checkbox Menu/songListRoot/Checkbox1: on", o);
@@ -115,6 +115,15 @@ public class AddSongTests : HostTest
 		Assert.Contains(Warn + "According to the analysis, this song doesn't have enough music notes", Add("Band - Tune", 29));
 		Assert.False(File.Exists(Path.Combine(data, "data.xml")));
 		Assert.Contains("label Menu/gemsLabel: 1,500\n", Start("wait 1", "show"));
+	}
+
+	[Fact]
+	public void StoppingTheAnalysisStopsTheSongAndSavesNothing()
+	{
+		Wav("Band - Tune", 65);
+		Start("wait 1");
+		Assert.DoesNotContain("Song Recording Finish", Add("Band - Tune", 30, "send MusicMenu StopPlaying"));
+		Assert.False(File.Exists(Path.Combine(data, "data.xml")));
 	}
 
 	[Fact]

@@ -186,7 +186,11 @@ public class RoundTests : HostTest
 
 		Start("load Loading", "add GameSceneLoading");
 		MediaPlayerBinding.exportSongFromLibraryAsWav(Path.Combine(AppContext.BaseDirectory, "Resources", "Art.wav"), "audio", false, true, 8000);
-		Do("wait 0.033");
+		// The export comes while the asynchronous load runs: GameScene is loaded once.
+		for (int i = 0; i < 5 && Application.loadedLevelName != "GameScene"; i++) Do("wait 0.033");
 		Assert.Equal("GameScene", Application.loadedLevelName);
+		GameObject game = GameObject.Find("Game");
+		Do("wait 0.1");
+		Assert.Same(game, GameObject.Find("Game"));
 	}
 }
