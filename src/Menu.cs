@@ -818,9 +818,9 @@ public class Menu : MonoBehaviour {
 		addSongCollider.enabled = false;
 			
 		Debug.Log("Add song....");
-		VisMessageTrigger[] visGos = b.GetComponents<VisMessageTrigger>();
-		foreach(VisMessageTrigger visGo in visGos){
-			visGo.enabled = false;
+		VisMessageTrigger[] visTriggers = b.GetComponents<VisMessageTrigger>();
+		foreach(VisMessageTrigger visTrigger in visTriggers){
+			visTrigger.enabled = false;
 		}
 		
 		// MusicPro owners see the unlimited text, and the gem price is hidden.

@@ -356,7 +356,7 @@ public class MusicGameplay : MonoBehaviour
 		if (defaultSong == 1 || defaultSong == 2) 
 		{
 			SongData song;
-			int checkData = 0;
+			int songCheck = 0;
 			int score = 0;
 			
 			if (defaultSong == 1) 
@@ -364,22 +364,22 @@ public class MusicGameplay : MonoBehaviour
 				song = Resources.Load("Again1") as SongData;
 				song.BackgroundTrack = Resources.Load("Again") as AudioClip;
 				score = EncryptedPlayerPrefs.GetInt("Song1", 0);
-				checkData = EncryptedPlayerPrefs.GetInt("Song1Check", 0);
+				songCheck = EncryptedPlayerPrefs.GetInt("Song1Check", 0);
 			} 
 			else
 			{
 				song = Resources.Load("Art1") as SongData;
 				song.BackgroundTrack = Resources.Load("Art") as AudioClip;
 				score = EncryptedPlayerPrefs.GetInt("Song2", 0);
-				checkData = EncryptedPlayerPrefs.GetInt("Song2Check", 0);
+				songCheck = EncryptedPlayerPrefs.GetInt("Song2Check", 0);
 			}
 			
-			bool checkData2 = false;
+			bool songChallenged = false;
 			
 			// Any positive Song?Check value means the song was already completed.
-			if(checkData > 0)
+			if(songCheck > 0)
 			{
-				checkData2 = true; 
+				songChallenged = true; 
 			}
 			
 			songInfo = new SongDataInfo();
@@ -389,7 +389,7 @@ public class MusicGameplay : MonoBehaviour
 			songInfo.Duration = song.Duration;
 			songInfo.AudioStartBeatOffset = song.AudioStartBeatOffset;
 			songInfo.BestScore = score;
-			songInfo.Challenged = checkData2;
+			songInfo.Challenged = songChallenged;
 			
 			Playlist = new SongData[1];
 			Playlist[0] = song;
@@ -2056,7 +2056,7 @@ public class MusicGameplay : MonoBehaviour
 			{
 				StateOfNotes[index] = 1;
 				
-				GameObject noteObjects;
+				GameObject noteObject;
 				Quaternion angle = Quaternion.identity;
 				
 				if(note.StringIndex == 1)
@@ -2070,19 +2070,19 @@ public class MusicGameplay : MonoBehaviour
 				
 				if(note.Length > 0f)
 				{
-					noteObjects = bigEnemyPool.Spawn(GetStartPosition(note.StringIndex), angle);
+					noteObject = bigEnemyPool.Spawn(GetStartPosition(note.StringIndex), angle);
 				}
 				else
 				{
-					noteObjects = enemyPool.Spawn(GetStartPosition(note.StringIndex), angle);
+					noteObject = enemyPool.Spawn(GetStartPosition(note.StringIndex), angle);
 				}
 				
 				// NoteObjects, AnimationOfNotes and ParticleOfNotes are indexed by note index but
 				// filled by Add. They stay aligned only while notes turn active in index order,
 				// meaning Notes must be sorted by Time. HideNote, KillAllNotes and every
 				// NoteObjects[index] lookup rely on this.
-				NoteObjects.Add(noteObjects);
-				AnimationOfNotes.Add(noteObjects.animation);
+				NoteObjects.Add(noteObject);
+				AnimationOfNotes.Add(noteObject.animation);
 				AnimationOfNotes[index].Play("start");
 				AnimationOfNotes[index].CrossFadeQueued("run",0.2f).speed = enemyRunSpeed;
 				
@@ -2090,7 +2090,7 @@ public class MusicGameplay : MonoBehaviour
 				{
 					// ParticleOfNotes is filled only for weapon 3, so every read of it is guarded
 					// by the same weaponIndex == 3 check.
-					ParticleOfNotes.Add(noteObjects.GetComponentInChildren<ParticleSystem>());
+					ParticleOfNotes.Add(noteObject.GetComponentInChildren<ParticleSystem>());
 				}
 				
 				float yPos;
@@ -2117,7 +2117,7 @@ public class MusicGameplay : MonoBehaviour
 						shieldIndex += 10;
 					}
 					
-					ghostLightTransform.parent = noteObjects.transform;
+					ghostLightTransform.parent = noteObject.transform;
 					ghostLightTransform.localPosition = new Vector3(0,yPos,0.2f);
 				}
 				else if(index == focusIndex)
@@ -2131,18 +2131,18 @@ public class MusicGameplay : MonoBehaviour
 						shieldIndex += 10;
 					}
 					
-					focusLightTransform.parent = noteObjects.transform;
+					focusLightTransform.parent = noteObject.transform;
 					focusLightTransform.localPosition = new Vector3(0,yPos,0.2f);
 				}
 				else if(index == lifeIndex)
 				{					
-					lifeParticleTransform.parent = noteObjects.transform;
+					lifeParticleTransform.parent = noteObject.transform;
 					lifeParticleTransform.localPosition = new Vector3(0,yPos,0.2f);
 				}
 				else  if(index == shieldIndex)
 				{					
 					shieldTransform.eulerAngles = new Vector3(270, 0, 0);
-					shieldTransform.parent = noteObjects.transform;
+					shieldTransform.parent = noteObject.transform;
 					shieldTransform.localPosition = new Vector3(0,yPos,0.2f);
 				}
 			}
@@ -2458,10 +2458,10 @@ public class MusicGameplay : MonoBehaviour
 			{
 				// The pause menu is opened through the pause button's own tweens, so it behaves
 				// the same as pressing the button.
-				UIButtonTween[] but = pauseButton.GetComponents<UIButtonTween>();
-				foreach(UIButtonTween b in but)
+				UIButtonTween[] buttons = pauseButton.GetComponents<UIButtonTween>();
+				foreach(UIButtonTween buttonTween in buttons)
 				{
-					b.Play(true);
+					buttonTween.Play(true);
 				}
 			}
 			
