@@ -289,9 +289,8 @@ public class GameCenter : MonoBehaviour {
 		
 		//inform friend table: important if you don't use a tween/sequence
 		//because friend table reposition is done in the following frame (2-frames later from score-sending)
-		UIGrid grid = friendTransform.GetComponent<UIGrid>(); 
 		// Asks UIGrid to lay out the new children on its next update.
-		grid.repositionNow = true;
+		friendTransform.GetComponent<UIGrid>().repositionNow = true;
 	}
 	
 	void HandleAchievementsLoaded(IAchievement [] achievements)

@@ -430,7 +430,7 @@ public class Menu : MonoBehaviour {
 			songsToUnlockLabel.text = (nextObjectLevel - currentLevel) + " more songs to next mission";
 			unlockLabel.text = currentLevel + "/" + nextObjectLevel;
 			
-			unlockSlider.sliderValue = (float)currentLevel / (float)nextObjectLevel;
+			unlockSlider.sliderValue = (float)currentLevel / nextObjectLevel;
 		}
 		else{
 			songsToUnlockLabel.text = "All items are unlocked";
@@ -458,8 +458,7 @@ public class Menu : MonoBehaviour {
             {
                 // The exported file is WAV, so it is decoded as WAV and streamed rather than
                 // loaded whole.
-                AudioClip mysong = www.GetAudioClip(true, true, AudioType.WAV);
-				audio.clip = mysong;
+                audio.clip = www.GetAudioClip(true, true, AudioType.WAV);
 				audio.Play();
             }
 		}

@@ -669,8 +669,7 @@ public class MusicGameplay : MonoBehaviour
 			  
 			if(www.isDone)
 			{
-				AudioClip mysong = www.GetAudioClip(true, true, AudioType.WAV);
-				song.BackgroundTrack = mysong;
+				song.BackgroundTrack = www.GetAudioClip(true, true, AudioType.WAV);
 				
 				Playlist = new SongData[1];
 				Playlist[0] = song;
@@ -1229,8 +1228,7 @@ public class MusicGameplay : MonoBehaviour
 		// speed of 2.
 		enemyRunSpeed = 2f * Player.Song.BeatsPerMinute / 120f;
 		
-		float idleTime = idle.clip.length;
-		idle.speed = Player.Song.BeatsPerMinute * idleTime / 90f;
+		idle.speed = Player.Song.BeatsPerMinute * idle.clip.length / 90f;
 		
 		songDuration = Player.Song.BackgroundTrack.length;
 		songProgress = 0;
@@ -1771,8 +1769,7 @@ public class MusicGameplay : MonoBehaviour
 	{
 		if(lifeCount > 0)
 		{
-			Vector3 hitPos = NoteObjects[index].transform.position + (Vector3.up * 0.9f);
-			hitParticleTransform.position = hitPos;
+			hitParticleTransform.position = NoteObjects[index].transform.position + (Vector3.up * 0.9f);
 			hitParticleRing.Emit();
 			hitParticleFlash.Emit();
 		}
@@ -2375,7 +2372,7 @@ public class MusicGameplay : MonoBehaviour
 		
 		// Accuracy counts good and perfect against all judged notes. Combo finishers count as
 		// perfect.
-		float accuracy = (float)(goodCount+perfectCount) / (float)(goodCount+perfectCount+missCount);
+		float accuracy = (float)(goodCount+perfectCount) / (goodCount+perfectCount+missCount);
 		
 		if(accuracy == 1f)
 		{
@@ -2410,16 +2407,14 @@ public class MusicGameplay : MonoBehaviour
 			Destroy (playerTransform.gameObject);
 		}
 		
-		AsyncOperation async = Application.LoadLevelAsync("MainMenu");
-		yield return async;
+		yield return Application.LoadLevelAsync("MainMenu");
 	}
 	
 	public IEnumerator ReplayGame()
 	{
 		StopPlaying();
 		
-		AsyncOperation async = Application.LoadLevelAsync("GameScene");
-		yield return async;
+		yield return Application.LoadLevelAsync("GameScene");
 	}
 	
 	public void PauseGame()

@@ -193,9 +193,8 @@ public class MusicMenu : MonoBehaviour {
             if (www.isDone)
             {
                 // The clip is streamed from disk rather than fully loaded into memory.
-                AudioClip mysong = www.GetAudioClip(true, true, AudioType.WAV); 
+                song.BackgroundTrack = www.GetAudioClip(true, true, AudioType.WAV);
 				Debug.Log("Song Loaded as Unity audio clip");
-				song.BackgroundTrack = mysong;
 				
 				ProcessSongDataForAnalysis();
             }

@@ -93,8 +93,7 @@ public class MusicRecorder : MonoBehaviour {
 
 	public void AddNoteToCombo(){
 		// Picks string 0 or 1; the upper bound of the int Random.Range is excluded.
-		int g = Random.Range(0,2);
-		AddNewNoteAtCurrentTime(g, 2);
+		AddNewNoteAtCurrentTime(Random.Range(0,2), 2);
 	}
 
 	private void AddNewNoteAtCurrentTime(int stringIndex, float length = 0){
