@@ -198,7 +198,7 @@ public class GameCenter : MonoBehaviour {
 			{
 				GameObject go = Instantiate(friendPrefab) as GameObject;
 				go.transform.parent = friendTransform;
-				go.transform.localScale = new Vector3(1f, 1f, 1f);
+				go.transform.localScale = Vector3.one;
 				go.transform.localPosition = Vector3.zero;
 				go.transform.localRotation = Quaternion.identity;
 				
@@ -281,7 +281,7 @@ public class GameCenter : MonoBehaviour {
 			{
 				GameObject go = Instantiate(emptyPrefab) as GameObject;
 				go.transform.parent = friendTransform;
-				go.transform.localScale = new Vector3(1f, 1f, 1f);
+				go.transform.localScale = Vector3.one;
 				go.transform.localPosition = Vector3.zero;
 				go.transform.localRotation = Quaternion.identity;
 			}

@@ -239,7 +239,7 @@ public class Menu : MonoBehaviour {
 				// and Checkbox1.
 				go.name = "Checkbox" + (songs.Length-i).ToString();
 				go.transform.parent = songListRoot;
-				go.transform.localScale = new Vector3(1, 1, 1);
+				go.transform.localScale = Vector3.one;
 				go.transform.localPosition = Vector3.zero;
 				go.transform.localRotation = Quaternion.identity;
 				CheckboxSong checkbox = go.GetComponent<CheckboxSong>();

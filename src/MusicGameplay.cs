@@ -315,7 +315,7 @@ public class MusicGameplay : MonoBehaviour
 		
 		// Purchased power-ups last for one round only. They were copied into the enable flags
 		// above.
-		for(int i=0; i<=4;i++)
+		for(int i=0; i<AllData.powerupPurchased.Length;i++)
 		{
 			AllData.powerupPurchased[i] = false;
 		}
@@ -1358,7 +1358,7 @@ public class MusicGameplay : MonoBehaviour
 	
 	protected void ResetHasHitNoteOnStringIndexArray()
 	{
-		for (int i = 0; i < 5; ++i)
+		for (int i = 0; i < HasHitNoteOnStringIndexThisFrame.Length; ++i)
 		{
 			HasHitNoteOnStringIndexThisFrame[i] = false;
 		}

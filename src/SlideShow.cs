@@ -73,7 +73,7 @@ public class SlideShow : MonoBehaviour {
 	
 	public void OnActivate1(){
 		spring.enabled = true;
-		spring.target = new Vector3(0,0,0);
+		spring.target = Vector3.zero;
 		
 	}
 	public void OnActivate2(){
